@@ -56,6 +56,18 @@ public class FacebookHelper
             }
             return;
         }
+        if (FB.IsInitialized)
+        {
+            FB.ActivateApp();
+            if (cb != null)
+            {
+                cb();
+            }
+        }
+        else
+        {
+            FB.Init(FaceBookId, cb);
+        }
     }
 
     public void OnApplicationPause(bool pauseStatus)

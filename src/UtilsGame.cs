@@ -575,6 +575,7 @@ public class UtilsGame
             },
             delegate (string error)
             {
+                lastMarketReqUrl = hostUrl;
                 openMarket(url);
             },
             10);
@@ -704,7 +705,7 @@ public class UtilsGame
             {
                 string filePath = path.Substring(mark);
                 string entryname = filePath.StartsWith("\\") ? UtilsGame.ReplaceFirst(filePath, "\\", string.Empty) : filePath;
-                entryname = entryname.Replace("\\", "/");
+                entryname = entryname.Replace("\\", "/").TrimStart('/');
                 outStream.PutNextEntry(new ZipEntry(entryname));
                 if (path.EndsWith("\\"))
                 {

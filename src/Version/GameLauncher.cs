@@ -159,6 +159,7 @@ public class GameLauncher : MonoBehaviour
         m_currentshowindex = UnityEngine.Random.Range(0, m_loadingtextures.Count);
         for (int i = 0; i < m_loadingtextures.Count; i++)
         {
+            UIEventListener.Get(m_loadingtextures[i].gameObject).onClick = onClickBgForDebug;
             if (i == m_currentshowindex)
             {
                 m_loadingtextures[i].gameObject.SetActive(true);
@@ -854,6 +855,7 @@ namespace Version
             LOADING,
             WAITWRITE,
             WRITING,
+            WRITE_FINISHED,
             UNZIP,
             FINISHED,
             WRITE_ERROR,

@@ -450,7 +450,7 @@ namespace Version
                         FileXmlParser.mergeXml(internalXmldoc, sdXmlDoc, sd_small_ver_path, false);
                     }
 
-                    PlayerPrefs.SetString(bundle_release_key, "1");
+                    PlayerPrefs.SetString(bundle_version, "1");
                     PlayerPrefs.Save();
                 }
                 tryDownloadSmallVersion();
@@ -1254,7 +1254,10 @@ namespace Version
                 }
             }
 
-            doSmallVersionUpdate();
+            if (Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
+                m_state = VersionUpState.NO_WIFI;
+            else
+                doSmallVersionUpdate();
         }
 
         private bool writeNomediaFile()

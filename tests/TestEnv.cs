@@ -81,11 +81,13 @@ public static class TestEnv
         }
     }
 
-    private static void rerunTypeInitializer(Type type)
+    /// <summary>Runs the type's static initializer once more (reflection would only check that
+    /// it has run).</summary>
+    private static unsafe void rerunTypeInitializer(Type type)
     {
         if (type.TypeInitializer != null)
         {
-            type.TypeInitializer.Invoke(null, null);
+            ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
         }
     }
 

@@ -313,14 +313,12 @@ public class PlatformTests
         TestEnv.start();
         TestEnv.launch();
         AppsFlyerUtils.log_first_launch();
+        Assert.Equal(new[] { "appsflyer_log(app_first_launch)" }, AndroidJavaObject.calls.Where(c => c.StartsWith("appsflyer")));
         TestEnv.restart();
         TestEnv.launch();
         AppsFlyerUtils.log_repeate("buy");
         AppsFlyerUtils.log_repeate("buy");
         Assert.Equal(new[] { "appsflyer_log(buy)", "appsflyer_log(buy)" }, AndroidJavaObject.calls.Where(c => c.StartsWith("appsflyer")));
-        TestEnv.start();
-        TestEnv.launch();
-        Assert.Equal(new[] { "appsflyer_log(app_first_launch)" }, AndroidJavaObject.calls.Where(c => c.StartsWith("appsflyer")));
     }
 
     [Fact]

@@ -112,11 +112,14 @@ public class UpdaterTests
     static Transform screen { get { return GameObject.Find("DefalutLoad").transform; } }
     static string text(string path) { return screen.Find(path).GetComponent<UILabel>().text; }
     static string msg(string key) { return ConfigFileParser.Instance.getValue("MESSAGE", key); }
+    static bool label(string key, params string[] args) { return msg(key) != "" && text("par/parBg/LoadingTextLable") == string.Format(msg(key), args); }
     static bool alert(string info) { return screen.Find("Alert").gameObject.activeSelf && text("Alert/Label") == info; }
     static string saved(string path) { return File.ReadAllText(UpdateData.data + path); }
 
+    // The dialog is drawn for a frame before a button can be pressed.
     static void click(string button)
     {
+        EngineHost.frame(0.1f);
         GameObject b = screen.Find("Alert/" + button).gameObject;
         UIEventListener.Get(b).onClick(b);
     }
@@ -199,7 +202,7 @@ public class UpdaterTests
         UpdateData.version("0.9.9");
         UpdateData.installed("1002", A);
         go = TestEnv.launch();
-        Assert.True(TestEnv.run(() => text("par/parBg/LoadingTextLable") == msg("VERSION_MSG_GAME_SERVER_UPDATING")));
+        Assert.True(TestEnv.run(() => label("VERSION_MSG_GAME_SERVER_UPDATING")));
         UpdateData.version("1.0.0");
         Assert.False(TestEnv.run(started, 1f, 55));
         Assert.True(TestEnv.run(started, 1f, 20));
@@ -240,7 +243,7 @@ public class UpdaterTests
             TestEnv.writeApp("config.ini", File.ReadAllText(TestEnv.appPath + "/config.ini").Replace(UpdateData.url("version.json"), "http://127.0.0.1:" + port + "/version.json"));
             UpdateData.installed("1002", A);
             go = TestEnv.launch();
-            Assert.True(TestEnv.run(() => text("par/parBg/LoadingTextLable") == string.Format(msg("VERSIONUP_MSG_DOWN_VER_FILE_ERROR"), "0"), 0.01f));
+            Assert.True(TestEnv.run(() => label("VERSIONUP_MSG_DOWN_VER_FILE_ERROR", "0"), 0.01f));
             Assert.True(TestEnv.run(started, 0.01f));
             lock (hosts) Assert.Equal(new[] { "127.0.0.1:" + port, "localhost:" + port }, hosts.ToArray());
         }
@@ -262,7 +265,7 @@ public class UpdaterTests
             if (!badZip) Directory.CreateDirectory(UpdateData.data + "ui/b.txt.zip");
             go = TestEnv.launch();
             string key = badZip ? "VERSION_MSG_VERSION_FILE_NO_UNZIP" : "VERSION_MSG_VERSION_FILE_NO_SAVE";
-            Assert.True(TestEnv.run(() => text("par/parBg/LoadingTextLable") == msg(key)));
+            Assert.True(TestEnv.run(() => label(key)));
             Assert.False(TestEnv.run(started, 0.1f, 50));
         }
     }
@@ -277,13 +280,15 @@ public class UpdaterTests
             UpdateData.server("1002", A, B1);
             go = TestEnv.launch();
             Assert.True(TestEnv.run(() => alert(msg("VERSION_MSG_UNZIP_FAILD_TIPS"))));
-            UpdateData.write(UpdateData.dir + "/cdn/1001/1001_bundle.zip", UpdateData.bundle("1001", A, B1));
+            File.Delete(UpdateData.dir + "/cdn/1001/1001_bundle.zip");
             click(button);
             Assert.Equal(button == "cancelBtn", Application.quitAsked);
             if (button == "okBtn")
             {
                 Assert.True(TestEnv.run(() => alert(msg("VERSION_MSG_FAILD_TIPS"))));
                 click("okBtn");
+                Assert.False(TestEnv.run(started, 0.1f, 20));
+                UpdateData.write(UpdateData.dir + "/cdn/1001/1001_bundle.zip", UpdateData.bundle("1001", A, B1));
                 Assert.True(TestEnv.run(started));
                 Assert.Equal("file b 1", saved("ui/b.txt"));
             }
@@ -297,11 +302,11 @@ public class UpdaterTests
         {
             app();
             UpdateData.installed("1001", A);
-            UpdateData.server("1002", A, "lib/game.dll=dll 2");
-            UpdateData.publish("lib/game.dll=dll 2");
+            UpdateData.server("1002", A, "game.dll=dll 2");
+            UpdateData.publish("game.dll=dll 2");
             go = TestEnv.launch();
             Assert.True(TestEnv.run(() => alert(msg("CONFIG_OF_EXIT_GAME_RESTART_GAME_DIALOG_MESSAGE"))));
-            Assert.Equal("dll 2", saved("lib/game.dll"));
+            Assert.Equal("dll 2", saved("game.dll"));
             click(button);
             Assert.Contains("RestartApp()", AndroidJavaObject.calls);
             Assert.True(Application.quitAsked);

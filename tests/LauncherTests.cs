@@ -131,12 +131,15 @@ public class LauncherTests
         click("Alert/okBtn");
         Assert.True(!DebugUtil.isDebug() && Application.quitAsked);
 
-        // No flag and a failed request: nothing is offered.
+        // No flag and a failed request (the local proxy has no page): nothing is offered.
         TestEnv.start();
         launchToVersionCheck(cfg());
-        click("BgSp3", 21);
-        Assert.NotNull(WWWLoader.Instance.getWWW(DebugUtil.getidurl));
-        Assert.True(TestEnv.run(() => WWWLoader.Instance.getWWW(DebugUtil.getidurl) == null));
+        using (new Server())
+        {
+            click("BgSp3", 21);
+            Assert.NotNull(WWWLoader.Instance.getWWW(DebugUtil.getidurl));
+            Assert.True(TestEnv.run(() => { Thread.Sleep(3); return WWWLoader.Instance.getWWW(DebugUtil.getidurl) == null; }, 0.02f));
+        }
         Assert.False(alertShown);
 
         // The server's "ok" offers to open it.

@@ -38,7 +38,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Obb_FetchedWhenMissingThenLoadedBeforeTheVersionCheck()
+    public void obbFetchedWhenMissingThenLoadedBeforeTheVersionCheck()
     {
         TestEnv.start();
         GameLauncher launcher = TestEnv.launch().GetComponent<GameLauncher>();
@@ -61,7 +61,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void ObbDownloader_ChecksFetchesOnceAndPromptsExit()
+    public void obbDownloaderChecksFetchesOnceAndPromptsExit()
     {
         TestEnv.start();
         TestEnv.launch();
@@ -82,7 +82,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void CnTips_ShownWhenTheSdkInitsOnAlvenixOnly()
+    public void cnTipsShownWhenTheSdkInitsOnAlvenixOnly()
     {
         foreach (string channel in new[] { "Android_Alvenix", "Android_GooglePlay" })
         {
@@ -94,7 +94,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Sdk_WaitsForSuccessFromJavaOnAndroidAndCompletesAtOnceElsewhere()
+    public void sdkWaitsForSuccessFromJavaOnAndroidAndCompletesAtOnceElsewhere()
     {
         TestEnv.start();
         bool done = false;
@@ -114,7 +114,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void DeviceId_KeptAcrossStartsRenewedWhenBlacklistedOrDebug()
+    public void deviceIdKeptAcrossStartsRenewedWhenBlacklistedOrDebug()
     {
         TestEnv.start();
         string id = UtilsGame.DeviceId();
@@ -136,7 +136,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Market_ServerAnswerThroughTheStoreAppPerChannelReviewAndFacebookPage()
+    public void marketServerAnswerThroughTheStoreAppPerChannelReviewAndFacebookPage()
     {
         TestEnv.start();
         new GameObject().AddComponent<WWWLoader>();
@@ -162,7 +162,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Market_FailedRequestMovesToTheNextHost()
+    public void marketFailedRequestMovesToTheNextHost()
     {
         TestEnv.start();
         new GameObject().AddComponent<WWWLoader>();
@@ -208,7 +208,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void AndroidBridge_BringsSdkInitAndHandsResultsToTheGamesCallbacks()
+    public void androidBridgeBringsSdkInitAndHandsResultsToTheGamesCallbacks()
     {
         launchToSdk(string.Empty); // no channel named: Google Play
         Assert.Contains("initSdk()", AndroidJavaObject.calls);
@@ -232,7 +232,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Facebook_InitAtSdkInitThenLoginShareAndEvents()
+    public void facebookInitAtSdkInitThenLoginShareAndEvents()
     {
         launchToSdk("CONFIG_OF_FACEBOOK_APP_ID=fb1");
         Assert.Equal(new[] { "Init(fb1)" }, FB.events);
@@ -264,7 +264,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Facebook_OffOnAlvenixChannels()
+    public void facebookOffOnAlvenixChannels()
     {
         TestEnv.start();
         ConfigFileParser.Instance.parseWithFileContent("[SETTING]\nCONFIG_OF_CHANNEL_TYPE=Android_Alvenix_YYB");
@@ -282,7 +282,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void SupportChat_InitFromConfigShowsAndLogsIn()
+    public void supportChatInitFromConfigShowsAndLogsIn()
     {
         TestEnv.start();
         List<string> calls = ElvaChatServiceSDKAndroid.getInstance().calls;
@@ -308,7 +308,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void AppsFlyer_OneTimeEventsOncePerInstallRepeatedEveryTime()
+    public void appsFlyerOneTimeEventsOncePerInstallRepeatedEveryTime()
     {
         TestEnv.start();
         TestEnv.launch();
@@ -322,7 +322,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void Bugly_InitsWithTheConfiguredIdAndReportsCaughtExceptions()
+    public void buglyInitsWithTheConfiguredIdAndReportsCaughtExceptions()
     {
         launchToSdk(string.Empty);
         Assert.Null(BuglyAgent.appId);
@@ -333,7 +333,7 @@ public class PlatformTests
     }
 
     [Fact]
-    public void IosBridge_NamesItsObjectAndSetsTheInstance()
+    public void iosBridgeNamesItsObjectAndSetsTheInstance()
     {
         TestEnv.start();
         IOSBridge bridge = new GameObject().AddComponent<IOSBridge>();

@@ -18,7 +18,6 @@ public class AssetManager : MonoBehaviour
 
     private Dictionary<string, BundleEntry> m_bundles = new Dictionary<string, BundleEntry>();
 
-    // Nothing in the project gives arg3 and arg4 a meaning: they are kept and not acted on.
     public void getResource(string path, Action<UnityEngine.Object> onLoaded, object arg3, bool arg4)
     {
         StartCoroutine(load(path, onLoaded));
@@ -33,7 +32,7 @@ public class AssetManager : MonoBehaviour
             AssetBundle bundle = AssetBundle.LoadFromFile(FileUtils.getSaveFilePath() + path);
             if (bundle == null)
             {
-                Debug.LogError("AssetManager: no asset at " + path);
+                LoggerHelper.Error("AssetManager: no asset at " + path);
                 yield break;
             }
             entry = new BundleEntry();

@@ -149,7 +149,9 @@ public sealed class FileUtils
 	public static void delFile (string path)
 	{
 		path = path.Replace ("\\", "/");
-		File.Delete (path);
+		if (File.Exists (path)) {
+			File.Delete (path);
+		}
 	}
 
 	public static bool saveFile (string filePath, byte[] buffer)

@@ -6,8 +6,6 @@ using UnityEngine;
 /// </summary>
 public interface IUIEffectManager
 {
-    // Nothing in the project gives wndName, tagName, arg5, arg9, arg10, arg14 and arg15 a meaning:
-    // they are kept and not acted on.
     int addUIParticleFX(string wndName, string tagName, string fxName, GameObject parent, int arg5, float xOffset, float yOffset, float zOffset, bool arg9, object arg10, UIWidget topWidget, int rqAdd, float scale, bool arg14, bool arg15);
     void hideByKey(int key);
     void showByKey(int key);

@@ -348,7 +348,7 @@ public class UtilsGame
         byte[] byStr = System.Text.Encoding.UTF8.GetBytes(str);
         for (int i = 0; i < byStr.Length; i++)
         {
-            sb.Append(@"%" + Convert.ToString(byStr[i], 16));
+            sb.Append(@"%" + byStr[i].ToString("x2"));
         }
 
         return sb.ToString();
@@ -360,7 +360,7 @@ public class UtilsGame
         byte[] byStr = System.Text.Encoding.UTF8.GetBytes(str);
         for (int i = 0; i < byStr.Length; i++)
         {
-            sb.Append(Convert.ToString(byStr[i], 16));
+            sb.Append(byStr[i].ToString("x2"));
         }
 
         return sb.ToString();
@@ -705,7 +705,7 @@ public class UtilsGame
             {
                 string filePath = path.Substring(mark);
                 string entryname = filePath.StartsWith("\\") ? UtilsGame.ReplaceFirst(filePath, "\\", string.Empty) : filePath;
-                entryname = entryname.Replace("\\", "/").TrimStart('/');
+                entryname = entryname.Replace("\\", "/");
                 outStream.PutNextEntry(new ZipEntry(entryname));
                 if (path.EndsWith("\\"))
                 {

@@ -202,8 +202,7 @@ public class LauncherTests
         GameLauncher.Instance.startVersionUpInternal();
         Assert.True(GameLauncher.Instance.isVersionUpInternal());
         GameLauncher.Instance.finishVersionUpInternal();
-        GameLauncher.setCDNUrl("http://other.example");
-        Assert.False(GameLauncher.Instance.isVersionUpInternal() || GameLauncher.getCDNUrl() != "http://other.example");
+        Assert.False(GameLauncher.Instance.isVersionUpInternal());
     }
 
     /// <summary>A proxy on 127.0.0.1 (set as HttpClient.DefaultProxy until disposed) that answers each

@@ -328,8 +328,8 @@ public class PlatformTests
         Assert.Null(BuglyAgent.appId);
         launchToSdk("CONFIG_OF_BUGLY_ID=bug1");
         Assert.Equal("bug1", BuglyAgent.appId);
-        LoggerHelper.Except(new InvalidOperationException("boom"));
-        Assert.Equal("boom", BuglyAgent.reports.Last()[1]);
+        Assert.False(FileUtils.saveFile(TestEnv.savePath, "x"));
+        Assert.Contains(TestEnv.savePath, BuglyAgent.reports.Last()[1]);
     }
 
     [Fact]

@@ -4,7 +4,8 @@ using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 1: from Awake to GameStart on the example's app files and update server data.</summary>
+/// <summary>Jobs 1, 11 and 12: from Awake to GameStart on the example's app files and update server data,
+/// a fresh install and then an up-to-date second start.</summary>
 public class StartTests
 {
     private static void startWithServer(string cdn)
@@ -34,10 +35,10 @@ public class StartTests
         string shownVersion = null;
         Assert.True(TestEnv.run(delegate
         {
+            maxPercent = Mathf.Max(maxPercent, bar.value);
             if (text && !texts.Contains(text.text))
             {
                 texts.Add(text.text);
-                maxPercent = Mathf.Max(maxPercent, bar.value);
                 shownVersion = version.gameObject.activeSelf ? version.text : shownVersion;
             }
             return launcher.GetComponent("GameStart") != null;
@@ -55,6 +56,7 @@ public class StartTests
         {
             Assert.Equal(changed.ReadToEnd(), File.ReadAllText(Path.Combine(data, "ui", "b.txt")));
         }
+        Assert.Equal("file c\n", File.ReadAllText(Path.Combine(data, "newdir", "c.bytes")));
         Assert.Contains("version=\"1002\"", File.ReadAllText(Path.Combine(data, "files.xml")));
 
         // A second start on the same save folder, with the CDN gone: nothing is downloaded.

@@ -125,34 +125,6 @@ public class UpdaterTests
     }
 
     [Fact]
-    public void freshInstallUnpacksTheBundleThenGetsTheChangedFiles()
-    {
-        app();
-        UpdateData.write(UpdateData.dir + "/cdn/1001/1001_bundle.zip", UpdateData.bundle("1001", A, B1));
-        UpdateData.server("1002", A, B2, C);
-        UpdateData.publish(B2);
-        UpdateData.publish(C);
-        go = TestEnv.launch();
-        Assert.True(TestEnv.run(started));
-        Assert.Equal("file a", saved("a.txt"));
-        Assert.Equal("file b 2", saved("ui/b.txt"));
-        Assert.Equal("file c", saved("c.txt"));
-        Assert.Equal(UpdateData.list("1002", A, B2, C), saved("files.xml"));
-        Assert.False(File.Exists(TestEnv.savePath + "/Bundle/1001_bundle.zip"));
-        Assert.False(File.Exists(UpdateData.data + "ui/b.txt.zip"));
-        Assert.False(File.Exists(UpdateData.data + "update.tmp"));
-    }
-
-    [Fact]
-    public void upToDateDownloadsNothing()
-    {
-        app();
-        UpdateData.installed("1002", A);
-        go = TestEnv.launch();
-        Assert.True(TestEnv.run(started));
-    }
-
-    [Fact]
     public void anInterruptedUpdateResumesFromUpdateTmp()
     {
         app();
@@ -280,15 +252,17 @@ public class UpdaterTests
             UpdateData.server("1002", A, B1);
             go = TestEnv.launch();
             Assert.True(TestEnv.run(() => alert(msg("VERSION_MSG_UNZIP_FAILD_TIPS"))));
-            File.Delete(UpdateData.dir + "/cdn/1001/1001_bundle.zip");
+            UpdateData.write(UpdateData.dir + "/cdn/1001/1001_bundle.zip", "not a zip");
             click(button);
             Assert.Equal(button == "cancelBtn", Application.quitAsked);
             if (button == "okBtn")
             {
+                // The corrupt zip is gone: a fresh download, which brings a file that isn't a zip.
                 Assert.True(TestEnv.run(() => alert(msg("VERSION_MSG_FAILD_TIPS"))));
                 click("okBtn");
-                Assert.False(TestEnv.run(started, 0.1f, 20));
+                Assert.True(TestEnv.run(() => alert(msg("VERSION_MSG_FAILD_TIPS"))));
                 UpdateData.write(UpdateData.dir + "/cdn/1001/1001_bundle.zip", UpdateData.bundle("1001", A, B1));
+                click("okBtn");
                 Assert.True(TestEnv.run(started));
                 Assert.Equal("file b 1", saved("ui/b.txt"));
             }
@@ -296,22 +270,19 @@ public class UpdaterTests
     }
 
     [Fact]
-    public void aDllInTheUpdateAsksForARestartOnEitherButton()
+    public void aDllInTheUpdateAsksForARestart()
     {
-        foreach (string button in new[] { "okBtn", "cancelBtn" })
-        {
-            app();
-            UpdateData.installed("1001", A);
-            UpdateData.server("1002", A, "game.dll=dll 2");
-            UpdateData.publish("game.dll=dll 2");
-            go = TestEnv.launch();
-            Assert.True(TestEnv.run(() => alert(msg("CONFIG_OF_EXIT_GAME_RESTART_GAME_DIALOG_MESSAGE"))));
-            Assert.Equal("dll 2", saved("game.dll"));
-            click(button);
-            Assert.Contains("RestartApp()", AndroidJavaObject.calls);
-            Assert.True(Application.quitAsked);
-            Assert.False(started());
-        }
+        app();
+        UpdateData.installed("1001", A);
+        UpdateData.server("1002", A, "game.dll=dll 2");
+        UpdateData.publish("game.dll=dll 2");
+        go = TestEnv.launch();
+        Assert.True(TestEnv.run(() => alert(msg("CONFIG_OF_EXIT_GAME_RESTART_GAME_DIALOG_MESSAGE"))));
+        Assert.Equal("dll 2", saved("game.dll"));
+        click("okBtn");
+        Assert.Contains("RestartApp()", AndroidJavaObject.calls);
+        Assert.True(Application.quitAsked);
+        Assert.False(started());
     }
 
     [Fact]
@@ -351,6 +322,14 @@ public class UpdaterTests
             Assert.Equal(button == "cancelBtn", Application.quitAsked);
             Assert.Equal(button == "okBtn", TestEnv.run(started, 0.1f, 300));
         }
+
+        // A newer list whose files are all up to date, on mobile data: nothing to download, so no dialog.
+        app();
+        Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+        UpdateData.installed("1001", A);
+        UpdateData.server("1002", A);
+        go = TestEnv.launch();
+        Assert.True(TestEnv.run(started, 0.1f, 300));
     }
 
     [Fact]

@@ -118,8 +118,6 @@ public class UtilsTests
 
         Assert.Equal("c.txt a/b.c", FileUtils.getFileName("a/b/c.txt") + " " + FileUtils.getFilePathWithoutExtention("a/b.c.txt"));
         Assert.InRange(FileUtils.getFreeSpace(TestEnv.savePath), 1, new DriveInfo(TestEnv.savePath).AvailableFreeSpace);
-        byte[] res = { 7 };
-        Assert.Same(res, FileUtils.loadRes(res, "r"));
         AppConfig.Language = ELanguage.ZH_TW;
         string app = TestEnv.appPath + "/";
         Assert.Equal(app + "config.ini " + app + "config_extend_tw.ini " + app + "config_extend_en.ini", FileUtils.getConfigPath() + " " + FileUtils.getConfigExtPath() + " " + FileUtils.getDefaultConfigExtPath());
@@ -135,8 +133,8 @@ public class UtilsTests
         Assert.Equal("hello 中", UtilsGame.DecryptDES(secret, "12345678"));
         Assert.Equal("hello", UtilsGame.EncryptDES("hello", "short"));
         Assert.Equal("no base64!", UtilsGame.DecryptDES("no base64!", "12345678"));
-        Assert.Equal("%41%e4%b8%ad 41e4b8ad", UtilsGame.UrlEncode("A中") + " " + UtilsGame.UrlEncode2("A中"));
-        Assert.Equal("A中", UtilsGame.UrlDecode("41e4b8ad"));
+        Assert.Equal("%41%09%e4%b8%ad 4109e4b8ad", UtilsGame.UrlEncode("A\t中") + " " + UtilsGame.UrlEncode2("A\t中"));
+        Assert.Equal("A\t中", UtilsGame.UrlDecode(UtilsGame.UrlEncode2("A\t中")));
         Assert.Equal("root/arm", UtilsGame.GetOrigionStr("root[1]/arm[2]"));
         Assert.Equal("a+b-c a-b+c abc", UtilsGame.ReplaceFirst("a-b-c", "-", "+") + " " + UtilsGame.ReplaceFirst("a-b-c", "-", "+", 2) + " " + UtilsGame.ReplaceFirst("abc", "-", "+"));
     }

@@ -17,8 +17,6 @@ namespace Version
         private static bool m_failed;
         private static bool m_complete;
 
-        // size (bytes of the zip) and retry (true when asked again after a bad zip) are kept: the download
-        // starts the same way and its progress comes from the request.
         public static void Init(string url, string saveFolder, string fileName, long size, bool retry)
         {
             m_url = url;

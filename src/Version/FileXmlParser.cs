@@ -10,7 +10,6 @@ namespace Version
     /// </summary>
     public class VersionFile
     {
-        public string path;
         // The file's md5; the CDN keeps the file's zip at cdn/&lt;version&gt;/&lt;path&gt;.
         public string version;
         // Bytes of the file's zip.
@@ -54,12 +53,11 @@ namespace Version
             foreach (XmlElement node in doc.DocumentElement.GetElementsByTagName("file"))
             {
                 VersionFile vf = new VersionFile();
-                vf.path = node.GetAttribute("path");
                 vf.version = node.GetAttribute("version");
                 vf.size = uint.Parse(node.GetAttribute("size"));
                 vf.spaceSize = uint.Parse(node.GetAttribute("spaceSize"));
                 vf.priority = node.GetAttribute("priority") == "1";
-                m_fileInfoDict[vf.path] = vf;
+                m_fileInfoDict[node.GetAttribute("path")] = vf;
             }
         }
 

@@ -1254,10 +1254,14 @@ namespace Version
                 }
             }
 
-            if (Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
+            if (m_waitLoadJobs.Count > 0 && Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
+            {
                 m_state = VersionUpState.NO_WIFI;
+            }
             else
+            {
                 doSmallVersionUpdate();
+            }
         }
 
         private bool writeNomediaFile()

@@ -14,7 +14,8 @@ namespace Version
         private int m_count;
         private int m_index;
 
-        // False when the zip is missing or cannot be read as a zip.
+        // False when the zip is missing or cannot be read as a zip; one that cannot be read is
+        // deleted, so that a retry downloads it again.
         public bool init(string targetFolder, string zipPath)
         {
             try
@@ -23,6 +24,7 @@ namespace Version
             }
             catch (Exception)
             {
+                FileUtils.delFile(zipPath);
                 return false;
             }
             m_targetFolder = targetFolder;

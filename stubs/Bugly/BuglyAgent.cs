@@ -1,6 +1,5 @@
 // Stand-in for the Bugly crash-report SDK (BuglyAgent), a service that can't be had here: it
-// keeps what it was given (the app id, the handler switch, the log callback and each report) for
-// the host's part (a test) to read.
+// keeps the app id and each report for the host's part (a test) to read.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,8 +8,6 @@ using UnityEngine;
 public static class BuglyAgent
 {
     public static string appId;
-    public static bool exceptionHandlerEnabled;
-    public static Action<string, string, LogType> logCallback;
     /// <summary>Each report as { name, message, stackTrace }.</summary>
     public static List<string[]> reports = new List<string[]>();
 
@@ -21,12 +18,10 @@ public static class BuglyAgent
 
     public static void EnableExceptionHandler()
     {
-        exceptionHandlerEnabled = true;
     }
 
     public static void RegisterLogCallback(Action<string, string, LogType> callback)
     {
-        logCallback = callback;
     }
 
     public static void ReportException(string name, string message, string stackTrace)

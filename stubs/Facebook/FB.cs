@@ -54,7 +54,6 @@ namespace Facebook.Unity
     public static class FB
     {
         public static List<string> events = new List<string>();
-        public static string appId;
         public static string accountId;
         public static string accountName;
         public static string graphError;
@@ -75,7 +74,6 @@ namespace Facebook.Unity
         public static void Init(string id, Action onInitComplete)
         {
             events.Add("Init(" + id + ")");
-            appId = id;
             s_initialized = true;
             if (onInitComplete != null)
             {

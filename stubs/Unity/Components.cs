@@ -63,7 +63,6 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        public int fullPathHash;
         public float normalizedTime;
     }
 

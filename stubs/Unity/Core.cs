@@ -72,7 +72,6 @@ namespace UnityEngine
     public sealed class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class Time
@@ -128,7 +127,6 @@ namespace UnityEngine
     {
         public int width;
         public int height;
-        public int refreshRate;
     }
 
     public static class Screen
@@ -137,7 +135,7 @@ namespace UnityEngine
         public static int height = 640;
         public static float dpi = 320f;
         public static int sleepTimeout;
-        public static Resolution currentResolution = new Resolution { width = 1136, height = 640, refreshRate = 60 };
+        public static Resolution currentResolution = new Resolution { width = 1136, height = 640 };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -238,8 +236,6 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-
         public static float Min(float a, float b)
         {
             return a < b ? a : b;
@@ -260,19 +256,9 @@ namespace UnityEngine
             return a > b ? a : b;
         }
 
-        public static float Abs(float f)
-        {
-            return Math.Abs(f);
-        }
-
         public static float Clamp(float value, float min, float max)
         {
             return value < min ? min : (value > max ? max : value);
-        }
-
-        public static float Clamp01(float value)
-        {
-            return Clamp(value, 0f, 1f);
         }
 
         public static int CeilToInt(float f)
@@ -280,20 +266,6 @@ namespace UnityEngine
             return (int)Math.Ceiling(f);
         }
 
-        public static int FloorToInt(float f)
-        {
-            return (int)Math.Floor(f);
-        }
-
-        public static int RoundToInt(float f)
-        {
-            return (int)Math.Round(f);
-        }
-
-        public static float Sqrt(float f)
-        {
-            return (float)Math.Sqrt(f);
-        }
     }
 
     public static class Random
@@ -324,18 +296,10 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = 0f;
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
         public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-        public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
 
         public float magnitude
         {

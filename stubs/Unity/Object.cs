@@ -72,11 +72,6 @@ namespace UnityEngine
             return original;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Instantiate((Object)original);
-        }
-
         public override string ToString()
         {
             return name;
@@ -216,19 +211,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            List<T> list = new List<T>();
-            collect(list, false, true);
-            return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            T[] all = GetComponentsInChildren<T>();
-            return all.Length > 0 ? all[0] : default(T);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> list = new List<T>();
@@ -334,11 +316,6 @@ namespace UnityEngine
             return m_gameObject.GetComponent(type);
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return m_gameObject.GetComponentInChildren<T>();
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -411,11 +388,6 @@ namespace UnityEngine
             return EngineHost.startCoroutine(this, routine);
         }
 
-        public void StopAllCoroutines()
-        {
-            EngineHost.s_coroutines.RemoveAll(c => c.m_owner == this);
-        }
-
         public void Invoke(string methodName, float time)
         {
             StartCoroutine(invokeLater(methodName, time));
@@ -441,28 +413,6 @@ namespace UnityEngine
         {
             get { return m_parent; }
             set { SetParent(value); }
-        }
-
-        public Vector3 position
-        {
-            get
-            {
-                if (m_parent == null)
-                {
-                    return localPosition;
-                }
-                Vector3 scale = m_parent.lossyScale;
-                return m_parent.position + new Vector3(localPosition.x * scale.x, localPosition.y * scale.y, localPosition.z * scale.z);
-            }
-        }
-
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Vector3 scale = m_parent == null ? Vector3.one : m_parent.lossyScale;
-                return new Vector3(localScale.x * scale.x, localScale.y * scale.y, localScale.z * scale.z);
-            }
         }
 
         public void SetParent(Transform newParent)

@@ -72,17 +72,6 @@ namespace UnityEngine
             values[key] = value.ToString(CultureInfo.InvariantCulture);
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            float result;
-            return float.TryParse(GetString(key, null), NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            values[key] = value.ToString("R", CultureInfo.InvariantCulture);
-        }
-
         public static void DeleteKey(string key)
         {
             values.Remove(key);

@@ -58,11 +58,6 @@ namespace UnityEngine
             return answer<T>(methodName);
         }
 
-        public void CallStatic(string methodName, params object[] args)
-        {
-            keep(methodName, args);
-        }
-
         public T CallStatic<T>(string methodName, params object[] args)
         {
             keep(methodName, args);

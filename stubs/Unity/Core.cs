@@ -241,17 +241,7 @@ namespace UnityEngine
             return a < b ? a : b;
         }
 
-        public static int Min(int a, int b)
-        {
-            return a < b ? a : b;
-        }
-
         public static float Max(float a, float b)
-        {
-            return a > b ? a : b;
-        }
-
-        public static int Max(int a, int b)
         {
             return a > b ? a : b;
         }
@@ -265,7 +255,6 @@ namespace UnityEngine
         {
             return (int)Math.Ceiling(f);
         }
-
     }
 
     public static class Random
@@ -275,11 +264,6 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             return max <= min ? min : s_random.Next(min, max);
-        }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)s_random.NextDouble() * (max - min);
         }
     }
 
@@ -352,34 +336,14 @@ namespace UnityEngine
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static Vector3 operator -(Vector3 a)
-        {
-            return new Vector3(-a.x, -a.y, -a.z);
-        }
-
         public static Vector3 operator *(Vector3 a, float d)
         {
             return new Vector3(a.x * d, a.y * d, a.z * d);
         }
 
-        public static Vector3 operator *(float d, Vector3 a)
-        {
-            return a * d;
-        }
-
         public static Vector3 operator /(Vector3 a, float d)
         {
             return new Vector3(a.x / d, a.y / d, a.z / d);
-        }
-
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            return (a - b).magnitude < 1E-05f;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b)
-        {
-            return !(a == b);
         }
 
         public override string ToString()

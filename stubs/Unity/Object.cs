@@ -104,11 +104,6 @@ namespace UnityEngine
             get { return m_transform; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public bool activeSelf
         {
             get { return m_activeSelf; }
@@ -311,19 +306,9 @@ namespace UnityEngine
             return m_gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return m_gameObject.GetComponent(type);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            m_gameObject.SendMessage(methodName, value);
         }
 
         internal virtual Component cloneComponent()
@@ -386,17 +371,6 @@ namespace UnityEngine
         {
             IEnumerator routine = (IEnumerator)EngineHost.send(this, methodName, null, true);
             return EngineHost.startCoroutine(this, routine);
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(invokeLater(methodName, time));
-        }
-
-        private IEnumerator invokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            EngineHost.send(this, methodName, null);
         }
     }
 

@@ -21,6 +21,7 @@ public static class LoadingScreen
         GameObject alert = add<Transform>(root, "Alert");
         add<UILabel>(add<UIButton>(alert, "okBtn"), "Label");
         add<UILabel>(add<UIButton>(alert, "cancelBtn"), "Label");
+        alert.transform.Find("okBtn").localPosition = new Vector3(-100f, 0f, 0f);
         add<UILabel>(alert, "Label");
         add<UILabel>(root, "version");
         add<UISprite>(root, "BlackSp");

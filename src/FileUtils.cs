@@ -132,12 +132,13 @@ public sealed class FileUtils
 			if (File.Exists (filePath)) {
 				File.Delete (filePath);
 			}
-			FileStream fileStream = new FileStream (filePath, FileMode.CreateNew);
-			StreamWriter streamWriter = new StreamWriter (fileStream);
-			streamWriter.Write (content);
-			streamWriter.Flush ();
-			streamWriter.Close ();
-			fileStream.Close ();
+			using (FileStream fileStream = new FileStream (filePath, FileMode.CreateNew)) {
+				StreamWriter streamWriter = new StreamWriter (fileStream);
+				streamWriter.Write (content);
+				streamWriter.Flush ();
+				streamWriter.Close ();
+				fileStream.Close ();
+			}
 			result = true;
 		} catch (Exception ex) {
 			LoggerHelper.Except (ex);
@@ -168,12 +169,13 @@ public sealed class FileUtils
 			if (File.Exists (filePath)) {
 				File.Delete (filePath);
 			}
-			FileStream fileStream = new FileStream (filePath, FileMode.Create);
-			BinaryWriter binaryWriter = new BinaryWriter (fileStream);
-			binaryWriter.Write (buffer);
-			binaryWriter.Flush ();
-			binaryWriter.Close ();
-			fileStream.Close ();
+			using (FileStream fileStream = new FileStream (filePath, FileMode.Create)) {
+				BinaryWriter binaryWriter = new BinaryWriter (fileStream);
+				binaryWriter.Write (buffer);
+				binaryWriter.Flush ();
+				binaryWriter.Close ();
+				fileStream.Close ();
+			}
 			result = true;
 		} catch (Exception ex) {
 			LoggerHelper.Except (ex);

@@ -52,7 +52,8 @@ public sealed class HostUtilInternal
             index %= hostList.Count;
 
             string nextHost = hostList[index];
-            urlStr = oriUrl.Replace(oriHost, nextHost);
+            int hostIndex = oriUrl.IndexOf(oriHost, StringComparison.OrdinalIgnoreCase);
+            urlStr = oriUrl.Substring(0, hostIndex) + nextHost + oriUrl.Substring(hostIndex + oriHost.Length);
         }
         else
         {

@@ -575,6 +575,15 @@ public class UtilsGame
             },
             delegate (string error)
             {
+                // Each host of the market url's HOST list is asked once; when all have failed,
+                // the url is opened as without a market server.
+                string firstUrl = ConfigFileParser.Instance.getValue("SETTING", "CONFIG_OF_MARKET_URL");
+                if (string.Equals(HostUtilInternal.fetchUrl(firstUrl, hostUrl), firstUrl, StringComparison.OrdinalIgnoreCase))
+                {
+                    lastMarketReqUrl = string.Empty;
+                    openMarketCore(url);
+                    return;
+                }
                 lastMarketReqUrl = hostUrl;
                 openMarket(url);
             },
@@ -660,6 +669,10 @@ public class UtilsGame
                 if (item.IsDirectory && item.Name.StartsWith("\\"))
                 {
                     name = UtilsGame.ReplaceFirst(item.Name, "\\", string.Empty);
+                }
+                if (!Version.VersionManager.isPathUnderFolder(targetPath + Path.DirectorySeparatorChar, name))
+                {
+                    throw new IOException("Zip entry outside the target folder: " + item.Name);
                 }
                 string path = Path.Combine(targetPath, name);
                 string directoryName = Path.GetDirectoryName(path);

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Loads urls through WWW and polls them each frame: onFinish with the loaded WWW, onError on an
-/// error or when the timeout passes. A finished WWW stays under its url until disposed.
+/// error or when the timeout passes. A finished WWW stays under its url until disposed; a newer load
+/// of the url, started from the finished one's callback, is left running by that callback's dispose.
 /// </summary>
 public class WWWLoader : MonoBehaviour
 {
@@ -29,7 +30,7 @@ public class WWWLoader : MonoBehaviour
 
     public void load(string url, Action<WWW> onFinish, Action<string> onError, float timeout)
     {
-        dispose(url);
+        release(url, true);
         LoadItem item = new LoadItem();
         item.www = new WWW(url);
         item.onFinish = onFinish;
@@ -55,9 +56,18 @@ public class WWWLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// Forgets the url's WWW; disposeWWW also releases the WWW itself.
+    /// Forgets the url's finished WWW; disposeWWW also releases the WWW itself.
     /// </summary>
     public void dispose(string url, bool disposeWWW)
+    {
+        LoadItem item;
+        if (m_items.TryGetValue(url, out item) && item.finished)
+        {
+            release(url, disposeWWW);
+        }
+    }
+
+    private void release(string url, bool disposeWWW)
     {
         LoadItem item;
         if (m_items.TryGetValue(url, out item))
@@ -100,7 +110,7 @@ public class WWWLoader : MonoBehaviour
             }
             if (error != null)
             {
-                dispose(pair.Key);
+                release(pair.Key, true);
                 if (item.onError != null)
                 {
                     item.onError(error);

@@ -115,6 +115,8 @@ public class LauncherTests
         Assert.Equal(0f, screen.Find("Alert/okBtn").localPosition.x);
         click("Alert/okBtn");
         Assert.False(alertShown || done.Count > 2);
+        GameLauncher.Instance.showAlert("two", "ok", "no");
+        Assert.True(screen.Find("Alert/cancelBtn").gameObject.activeSelf && screen.Find("Alert/okBtn").localPosition.x == -100f);
     }
 
     [Fact]
@@ -168,6 +170,15 @@ public class LauncherTests
             Assert.Equal("h1/review h2/review h1/cdnreview h2/cdnreview h3/cdnreview", string.Join(" ", server.asked).Replace("http://", "").Replace(".example", ""));
             Assert.True(GameLauncher.isIOSReview);
             Assert.Equal("http://cdn.example/res/p", GameLauncher.getCDNUrl());
+        }
+
+        // No review host answers: at most 5 retries, then the start goes on out of review.
+        TestEnv.start();
+        using (Server server = new Server())
+        {
+            launchToVersionCheck(cfg(Review));
+            Assert.Equal(6, server.asked.FindAll(u => u.EndsWith("/review")).Count);
+            Assert.False(GameLauncher.isIOSReview);
         }
     }
 

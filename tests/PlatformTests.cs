@@ -205,6 +205,13 @@ public class PlatformTests
         Assert.True(opened);
         Assert.Equal(new[] { "http://page" }, Application.openedUrls);
         Assert.Equal(new[] { "127.0.0.1", "localhost" }, hosts);
+
+        // No market server answers: asked once, then the url goes to the store as without one.
+        TestEnv.start();
+        new GameObject().AddComponent<WWWLoader>();
+        ConfigFileParser.Instance.parseWithFileContent("[SETTING]\nCONFIG_OF_MARKET_URL=file://" + TestEnv.appPath + "/none?g=1");
+        UtilsGame.openMarket("pkg");
+        Assert.True(TestEnv.run(() => AndroidJavaObject.calls.Contains("OpenMarket()"), 0.1f, 10));
     }
 
     [Fact]

@@ -33,6 +33,7 @@ public class GameLauncher : MonoBehaviour
 
 	private GameObject m_alert;
 	private UIButton m_okButton;
+	private Vector3 m_okButtonPos;
 	private UILabel m_okBtnLb;
 	private UIButton m_cancelButton;
 	private UILabel m_cancelBtnLb;
@@ -187,6 +188,7 @@ public class GameLauncher : MonoBehaviour
 		
 		m_alert = m_defaultLoad.transform.FindChild ("Alert").gameObject;
 		m_okButton = m_alert.transform.FindChild ("okBtn").GetComponent<UIButton> ();
+		m_okButtonPos = m_okButton.transform.localPosition;
 		m_okBtnLb = m_alert.transform.FindChild ("okBtn/Label").GetComponent<UILabel> ();
 		m_cancelButton = m_alert.transform.FindChild ("cancelBtn").GetComponent<UIButton> ();
 		m_cancelBtnLb = m_alert.transform.FindChild ("cancelBtn/Label").GetComponent<UILabel> ();
@@ -242,6 +244,8 @@ public class GameLauncher : MonoBehaviour
 		m_alertInfo.text = info;
 		m_okBtnLb.text = okBtnTxt;
 		m_cancelBtnLb.text = cancelBtnTxt;
+		m_cancelButton.gameObject.SetActive (true);
+		m_okButton.transform.localPosition = m_okButtonPos;
 		m_okFunc = okFunc;
 		m_cancelFunc = cancelFunc;
 		UIEventListener.Get (m_okButton.gameObject).onClick = onClickOk;
@@ -707,11 +711,16 @@ public class GameLauncher : MonoBehaviour
         AppsFlyerUtils.log_first_launch();
     }
 
-    private void checkiOSReview(string m_lastReviewUrl = "")
+    private void checkiOSReview(string m_lastReviewUrl = "", int loop = 0)
     {
         m_curState = LauncherState.EWaitReviewCheck;
         string url = ConfigFileParser.Instance.getValue("SETTING", "CONFIG_OF_REVIEW_FLAG_URL");
         if (string.IsNullOrEmpty(url))
+        {
+            bundleDownloadCheck();
+            return;
+        }
+        if ( loop > 5 )
         {
             bundleDownloadCheck();
             return;
@@ -724,9 +733,10 @@ public class GameLauncher : MonoBehaviour
             if (www.isDone && www.text.Equals("1")) {
                 isIOSReview = true;
             }
+            WWWLoader.Instance.dispose(www.url);
             bundleDownloadCheck();
         }, delegate (string error){
-            checkiOSReview(url);
+            checkiOSReview(url, loop + 1);
         }, 10f);
     }
 
@@ -777,6 +787,7 @@ public class GameLauncher : MonoBehaviour
                         cdnUrl = www.text + ConfigFileParser.Instance.getValue("SETTING", "CONFIG_OF_DEFAULT_CDN_PATH");
                     }
                 }
+                WWWLoader.Instance.dispose(www.url);
                 m_curState = LauncherState.ESdkInit;
             }, delegate (string error) {
                 GetCDNUrl(getCdnUrl, loop + 1);

@@ -1138,14 +1138,14 @@ namespace Version
         {
             LoggerHelper.Info("rumSmallVersionUpdate...");
 
-            string internalVersionURL = FileUtils.getAppFilePath(m_cfgVersionPath);
+            string internalVersionURL = FileUtils.getAppFilePath(m_cfgFilesXmlPath);
 
             WWWLoader.Instance.load(internalVersionURL, www =>
             {
                 try
                 {
-                    // The app's own version.txt is parsed as a files list. If that fails, the core
-                    // runs without it and priority files are checked only against storage.
+                    // The app's own files.xml is parsed. If that fails, the core runs without it and
+                    // priority files are checked only against storage.
                     FileXmlParser xmlParser = new FileXmlParser();
                     xmlParser.parseFile(www.bytes);
 
@@ -1269,7 +1269,7 @@ namespace Version
             return true;
         }
 
-        private static bool isPathUnderFolder(string folder, string relativePath)
+        public static bool isPathUnderFolder(string folder, string relativePath)
         {
             if (string.IsNullOrEmpty(relativePath))
             {
@@ -1423,8 +1423,8 @@ namespace Version
 
         private string TryGetBundleZipFile()
         {
-            // The lookup order is the bundle folder, then the app's internal files folder, then
-            // each custom sdcard path. The method returns null if none of them holds the zip.
+            // The lookup order is the bundle folder, then (on Android) the app's internal files
+            // folder, then each custom sdcard path. The method returns null if none of them holds the zip.
             string bundleVersion = m_newVersion.bundleVersion.ToString();
             string bundleNamePlat = bundleVersion + bundle_name;
             string bundlePath = FileUtils.getBundleFilePath();
@@ -1435,8 +1435,10 @@ namespace Version
                 return zipFilePath;
             }
 
-            // AndroidJavaClass is used here without a platform check, so this path assumes it is
-            // running on Android.
+            if (Application.platform != RuntimePlatform.Android)
+            {
+                return null;
+            }
             using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
                 AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");

@@ -124,7 +124,7 @@ namespace Version {
 				// component are destroyed.
 				if (stateChanged) {
 					StopSoundAndDestory();
-					setProcessBarValue (oldPercentValue);
+					setProcessBarValue (1);
 					setLabelText ("VERSIONUP_MSG_VERSIONUP_FINISH");
 					if (this.onUpdateComplete != null) {
 						this.onUpdateComplete ();

@@ -34,12 +34,16 @@ namespace Version
         }
 
         // Unpacks the next entry; true once all are out (the zip is then closed). Throws when an entry
-        // cannot be read or written.
+        // cannot be read or written, or would land outside the target folder.
         public bool DecompressLoop()
         {
             if (m_index < m_count)
             {
                 ZipEntry entry = m_zipFile[m_index];
+                if (!VersionManager.isPathUnderFolder(m_targetFolder, entry.Name))
+                {
+                    throw new IOException("Zip entry outside the target folder: " + entry.Name);
+                }
                 string path = Path.Combine(m_targetFolder, entry.Name);
                 if (entry.IsDirectory)
                 {

@@ -434,51 +434,51 @@ public class UtilsGame
 
     private static string generateDeviceUniqueIdentifier(bool oldBehavior)
     {
-        string text = string.Empty;
-        AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
-        AndroidJavaClass androidJavaClass2 = new AndroidJavaClass("android.content.Context");
-        string @static = androidJavaClass2.GetStatic<string>("TELEPHONY_SERVICE");
-        AndroidJavaObject androidJavaObject2 = androidJavaObject.Call<AndroidJavaObject>("getSystemService", new object[] {@static});
-        bool flag = false;
+        string deviceId = string.Empty;
+        AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaClass contextClass = new AndroidJavaClass("android.content.Context");
+        string telephonyService = contextClass.GetStatic<string>("TELEPHONY_SERVICE");
+        AndroidJavaObject telephonyManager = activity.Call<AndroidJavaObject>("getSystemService", new object[] {telephonyService});
+        bool getDeviceIdFailed = false;
         try
         {
-            text = androidJavaObject2.Call<string>("getDeviceId", new object[0]);
+            deviceId = telephonyManager.Call<string>("getDeviceId", new object[0]);
         }
         catch (Exception)
         {
-            flag = true;
+            getDeviceIdFailed = true;
         }
-        if (text == null)
+        if (deviceId == null)
         {
-            text = string.Empty;
+            deviceId = string.Empty;
         }
-        if ((flag && !oldBehavior) || (!flag && text == string.Empty && oldBehavior))
+        if ((getDeviceIdFailed && !oldBehavior) || (!getDeviceIdFailed && deviceId == string.Empty && oldBehavior))
         {
-            AndroidJavaClass androidJavaClass3 = new AndroidJavaClass("android.provider.Settings$Secure");
-            string static2 = androidJavaClass3.GetStatic<string>("ANDROID_ID");
-            AndroidJavaObject androidJavaObject3 = androidJavaObject.Call<AndroidJavaObject>("getContentResolver", new object[0]);
-            text = androidJavaClass3.CallStatic<string>("getString", new object[] {androidJavaObject3, static2});
-            if (text == null)
+            AndroidJavaClass secureClass = new AndroidJavaClass("android.provider.Settings$Secure");
+            string androidIdName = secureClass.GetStatic<string>("ANDROID_ID");
+            AndroidJavaObject contentResolver = activity.Call<AndroidJavaObject>("getContentResolver", new object[0]);
+            deviceId = secureClass.CallStatic<string>("getString", new object[] {contentResolver, androidIdName});
+            if (deviceId == null)
             {
-                text = string.Empty;
+                deviceId = string.Empty;
             }
         }
-        if (text == string.Empty)
+        if (deviceId == string.Empty)
         {
-            string text2 = "00000000000000000000000000000000";
+            string macAddress = "00000000000000000000000000000000";
             try
             {
                 StreamReader streamReader = new StreamReader("/sys/class/net/wlan0/address");
-                text2 = streamReader.ReadLine();
+                macAddress = streamReader.ReadLine();
                 streamReader.Close();
             }
             catch (Exception)
             {
             }
-            text = text2;
+            deviceId = macAddress;
         }
-        return MD5Encrypt(text);
+        return MD5Encrypt(deviceId);
     }
 
     private static string getUUID()
@@ -708,7 +708,7 @@ public class UtilsGame
         sourcePath = Path.GetFullPath(sourcePath);
         int mark = string.IsNullOrEmpty(sourcePath) ? Path.GetPathRoot(sourcePath).Length : sourcePath.Length;
         List<string> list = new List<string>();
-        list.AddRange(Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories).Select((string d) => d + "\\"));
+        list.AddRange(Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories).Select(d => d + "\\"));
         list.AddRange(Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories));
         byte[] data = new byte[4 * 1024 * 1024];
         using (ZipOutputStream outStream = new ZipOutputStream(target))
@@ -741,21 +741,20 @@ public class UtilsGame
     {
         try
         {
-            IPAddress[] iPAddresses = Dns.GetHostAddresses(hostName);
-            IPAddress iPAddressResult = null;
-            IPAddress[] array = iPAddresses;
-            foreach (IPAddress iPAddress in array)
+            IPAddress[] ipAddresses = Dns.GetHostAddresses(hostName);
+            IPAddress ipAddressResult = null;
+            foreach (IPAddress ipAddress in ipAddresses)
             {
-                if (iPAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                if (ipAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 {
-                    iPAddressResult = iPAddress;
+                    ipAddressResult = ipAddress;
                     break;
                 }
             }
 
-            if (iPAddressResult != null)
+            if (ipAddressResult != null)
             {
-                return iPAddressResult.ToString();
+                return ipAddressResult.ToString();
             }
             return null;
         }
@@ -768,18 +767,17 @@ public class UtilsGame
 
     public static IPAddress GetIPAddress(string hostName)
     {
-        IPAddress[] iPAddresses = Dns.GetHostAddresses(hostName);
-        IPAddress iPAddressResult = null;
-        IPAddress[] array = iPAddresses;
-        foreach (IPAddress iPAddress in array)
+        IPAddress[] ipAddresses = Dns.GetHostAddresses(hostName);
+        IPAddress ipAddressResult = null;
+        foreach (IPAddress ipAddress in ipAddresses)
         {
-            if (iPAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+            if (ipAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
             {
-                iPAddressResult = iPAddress;
+                ipAddressResult = ipAddress;
                 break;
             }
         }
 
-        return iPAddressResult;
+        return ipAddressResult;
     }
 }

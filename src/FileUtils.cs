@@ -48,8 +48,8 @@ public sealed class FileUtils
 	{
 		// Computed once and cached; the result is persistentDataPath + "/Data/".
 		if (string.IsNullOrEmpty (FileUtils.m_savePath)) {
-			string sDCardPath = FileUtils.getSDCardPath ();
-			if (Directory.Exists (sDCardPath)) {
+			string sdCardPath = FileUtils.getSDCardPath ();
+			if (Directory.Exists (sdCardPath)) {
 				FileUtils.m_savePath = Application.persistentDataPath + "/Data/";
 			} else {
 				FileUtils.m_savePath = Application.persistentDataPath + "/Data/";
@@ -61,8 +61,8 @@ public sealed class FileUtils
 	public static string getBundleFilePath ()
 	{
 		if (string.IsNullOrEmpty (FileUtils.m_bundlePath)) {
-			string sDCardPath = FileUtils.getSDCardPath ();
-			if (Directory.Exists (sDCardPath)) {
+			string sdCardPath = FileUtils.getSDCardPath ();
+			if (Directory.Exists (sdCardPath)) {
 				FileUtils.m_bundlePath = Application.persistentDataPath + "/Bundle/";
 			} else {
 				FileUtils.m_bundlePath = Application.persistentDataPath + "/Bundle/";
@@ -73,9 +73,7 @@ public sealed class FileUtils
 
 	public static string getSDCardPath ()
 	{
-		string path = string.Empty;
-		path = Application.persistentDataPath + "/";
-		return path;
+		return Application.persistentDataPath + "/";
 	}
 
 
@@ -88,15 +86,13 @@ public sealed class FileUtils
 		if (Directory.Exists (rootPath)) {
 			DirectoryInfo directoryInfo = new DirectoryInfo (rootPath);
 			DirectoryInfo[] directories = directoryInfo.GetDirectories ();
-			DirectoryInfo[] directoryArray = directories;
-			for (int i = 0; i < directoryArray.Length; i++) {
-				DirectoryInfo subDirectory = directoryArray [i];
+			for (int i = 0; i < directories.Length; i++) {
+				DirectoryInfo subDirectory = directories [i];
 				FileUtils.deleteDirectory (subDirectory.FullName);
 			}
 			FileInfo[] files = directoryInfo.GetFiles ();
-			FileInfo[] fileArray = files;
-			for (int j = 0; j < fileArray.Length; j++) {
-				FileInfo fileInfo = fileArray [j];
+			for (int j = 0; j < files.Length; j++) {
+				FileInfo fileInfo = files [j];
 				try {
 					File.Delete (fileInfo.FullName);
 				} catch (Exception ex) {
@@ -186,26 +182,22 @@ public sealed class FileUtils
 
 	public static long getFreeSpace (string path)
 	{
-		long result;
-		using (AndroidJavaObject androidJavaObject = new AndroidJavaObject ("android.os.StatFs", new object[] {path
+		using (AndroidJavaObject statFs = new AndroidJavaObject ("android.os.StatFs", new object[] {path
 			})) {
 			// Both int values are widened to long before multiplying, so the product uses 64 bits.
 			// A negative result is reported as long.MaxValue.
-			long blockSize = (long)androidJavaObject.Call<int> ("getBlockSize", new object[0]);
-			long availableBlocks = (long)androidJavaObject.Call<int> ("getAvailableBlocks", new object[0]);
+			long blockSize = statFs.Call<int> ("getBlockSize", new object[0]);
+			long availableBlocks = statFs.Call<int> ("getAvailableBlocks", new object[0]);
 			long freeBytes = blockSize * availableBlocks;
 			if (freeBytes < 0L) {
-				freeBytes = 9223372036854775807L;
+				freeBytes = long.MaxValue;
 			}
-			result = freeBytes;
+			return freeBytes;
 		}
-		return result;
 	}
 
 	public static byte[] loadRes (byte[] input, string fileName)
 	{
-		int inputLens = input.Length;
-
 		// Returns the same array it receives.
 		return input;
 	}

@@ -154,9 +154,9 @@ public class GameLanguageInternal
 
 	public ELanguage getUnknownLanguage ()
 	{
-		string iSO3Language = getISO3Language ();
+		string iso3Language = getISO3Language ();
 		// Matches Malay by locale code prefix. Off Android the code is empty, so the result is EN.
-		if (iSO3Language.StartsWith ("may") || iSO3Language.StartsWith ("msa")) {
+		if (iso3Language.StartsWith ("may") || iso3Language.StartsWith ("msa")) {
 			return ELanguage.MA;
 		}
 		return ELanguage.EN;
@@ -170,10 +170,10 @@ public class GameLanguageInternal
 		// Hebrew.
 		if (Application.platform == RuntimePlatform.Android
 			&& systemLanguage == SystemLanguage.Unknown) {
-			string iSO3Language = getISO3Language ();
-			if (iSO3Language.StartsWith ("ind")) {
+			string iso3Language = getISO3Language ();
+			if (iso3Language.StartsWith ("ind")) {
 				return SystemLanguage.Indonesian;
-			} else if (iSO3Language.StartsWith ("heb")) {
+			} else if (iso3Language.StartsWith ("heb")) {
 				return SystemLanguage.Hebrew;
 			}
 		}
@@ -185,10 +185,9 @@ public class GameLanguageInternal
 		// Off Android this returns an empty string, so every StartsWith check made by the callers
 		// fails.
 		if (Application.platform == RuntimePlatform.Android) {
-			AndroidJavaClass androidJavaClass = new AndroidJavaClass ("java/util/Locale");
-			AndroidJavaObject androidJavaObject = androidJavaClass.CallStatic<AndroidJavaObject> ("getDefault", new object[0]);
-			string language = androidJavaObject.Call<string> ("getISO3Language", new object[0]);
-			return language;
+			AndroidJavaClass localeClass = new AndroidJavaClass ("java/util/Locale");
+			AndroidJavaObject defaultLocale = localeClass.CallStatic<AndroidJavaObject> ("getDefault", new object[0]);
+			return defaultLocale.Call<string> ("getISO3Language", new object[0]);
 		}
 		return string.Empty;
 	}

@@ -87,6 +87,6 @@ public class TimeUtils
     /// <param name="totalLeftTime">当时的全部的剩余时间.</param>
     public static int getLeftTime(int lastSynTime, int totalLeftTime)
     {
-        return Math.Max(0, (int) (lastSynTime + totalLeftTime - GetTime()));
+        return Math.Max(0, lastSynTime + totalLeftTime - GetTime());
     }
 }

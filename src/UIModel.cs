@@ -58,10 +58,10 @@ public class UIModel : IxleVoMonoBehaviour {
             UtilsGame.setParticelScale(m_go, Scale);
         }
 
-        UISortBehaviour sortBehaviour = m_go.GetComponent<UISortBehaviour>() as UISortBehaviour;
+        UISortBehaviour sortBehaviour = m_go.GetComponent<UISortBehaviour>();
         if (sortBehaviour == null)
         {
-            sortBehaviour = m_go.AddComponent<UISortBehaviour>() as UISortBehaviour;
+            sortBehaviour = m_go.AddComponent<UISortBehaviour>();
         }
         sortBehaviour.init(topWidget, RQAdd);
         // play() can run before the asynchronous load finishes. m_isRun keeps the model visible in

@@ -108,8 +108,7 @@ public class GameLauncher : MonoBehaviour
     }
 
 	private void initGamePerformance() {
-		float screenDPI = Screen.dpi;
-		int defaultLevel = 10;
+		int defaultLevel = GamePerformance.MAX_LEVEL;
 		if (Application.platform == RuntimePlatform.Android) {
 			if (Screen.dpi < 300) {
 				defaultLevel = 1;
@@ -225,7 +224,6 @@ public class GameLauncher : MonoBehaviour
 	}
 
 	public void addLoadPercent(float addPercent = 0.01f) {
-		float old = m_loadSp.value;
 		float percent = m_loadSp.value + addPercent;
         percent = Mathf.Min(1f, percent);
 		m_loadSp.value = percent;
@@ -711,7 +709,7 @@ public class GameLauncher : MonoBehaviour
         AppsFlyerUtils.log_first_launch();
     }
 
-    private void checkiOSReview(string m_lastReviewUrl = "", int loop = 0)
+    private void checkiOSReview(string lastReviewUrl = "", int loop = 0)
     {
         m_curState = LauncherState.EWaitReviewCheck;
         string url = ConfigFileParser.Instance.getValue("SETTING", "CONFIG_OF_REVIEW_FLAG_URL");
@@ -725,9 +723,9 @@ public class GameLauncher : MonoBehaviour
             bundleDownloadCheck();
             return;
         }
-        if (!string.IsNullOrEmpty (m_lastReviewUrl))
+        if (!string.IsNullOrEmpty (lastReviewUrl))
 		{
-			url = HostUtilInternal.fetchUrl(url, m_lastReviewUrl);
+			url = HostUtilInternal.fetchUrl(url, lastReviewUrl);
 		}
         WWWLoader.Instance.load(url, delegate (WWW www){
             if (www.isDone && www.text.Equals("1")) {

@@ -321,7 +321,7 @@ namespace Version
             // progress, and a finished job counts 1. For example, with 10 jobs, 3 finished and 1
             // unzipping at 0.1, the result is (0.1 + 0.8 + 3) / 10 = 0.39. The value is capped at
             // 1 in case the per-job progress pushes the sum past the total.
-            return Math.Min(1.0f, (float)(curJobProcess + m_unzipJobs.Count * 0.8f + m_finishedJobs.Count * 1.0f) / (float)m_totalJobCount);
+            return Math.Min(1.0f, (curJobProcess + m_unzipJobs.Count * 0.8f + m_finishedJobs.Count * 1.0f) / m_totalJobCount);
         }
 
         public ulong getSize()
@@ -724,7 +724,7 @@ namespace Version
 
         public void releaseResToSdCard()
         {
-            string inpath_xml = FileUtils.getAppFilePath("files.xml");
+            string inpath_xml = FileUtils.getAppFilePath(m_cfgFilesXmlPath);
             WWWLoader.Instance.load(inpath_xml, www =>
             {
                 try
@@ -802,7 +802,7 @@ namespace Version
 
                 // Copy progress fills the 0.1 to 1.0 band. For example, 5 of 10 files gives 0.1 +
                 // 5 * 0.9 / 10 = 0.55.
-                GameLauncher.Instance.setLoadPercent(0.1f + ((float)m_curInternalFileIndex * 0.9f / (float)m_internalFileList.Length));
+                GameLauncher.Instance.setLoadPercent(0.1f + (m_curInternalFileIndex * 0.9f / m_internalFileList.Length));
                 releaseResToSdCardLoop();
             }, error =>
             {
@@ -840,7 +840,7 @@ namespace Version
 
         private void endReleaseResToSdCard()
         {
-            string inpath_xml = FileUtils.getAppFilePath("files.xml");
+            string inpath_xml = FileUtils.getAppFilePath(m_cfgFilesXmlPath);
             WWWLoader.Instance.load(inpath_xml, www =>
             {
                 if (FileUtils.saveFile(FileUtils.getSaveFilePath() + m_cfgInternalFilesXmlPath, www.bytes))
@@ -1328,7 +1328,7 @@ namespace Version
 
         private bool isEnoughSpace(ulong spaceByte)
         {
-            bool flag = true;
+            bool enoughSpace = true;
 
             // Free space is only checked on mobile. On other platforms the check always passes.
             if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
@@ -1340,10 +1340,10 @@ namespace Version
                 }
 
                 long spaceSize = FileUtils.getFreeSpace(savePath);
-                flag = (ulong)spaceSize >= spaceByte;
+                enoughSpace = (ulong)spaceSize >= spaceByte;
             }
 
-            return flag;
+            return enoughSpace;
         }
 
         private void onVersionUpFailOp(bool isUpdate, VersionUpState changeToState)

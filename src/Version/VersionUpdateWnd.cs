@@ -27,9 +27,6 @@ namespace Version {
 		private AudioSource audioSource;
 		private AudioListener audio;
 
-		public VersionUpdateWnd ():base(){
-		}
-
 		public override void _Awake ()
 		{
 			m_cfgFileParser = ConfigFileParser.Instance;
